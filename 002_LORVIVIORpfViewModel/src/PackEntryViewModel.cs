@@ -6,7 +6,6 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Media.Imaging;
 using LORVIVIO.Editor;
-using LORVIVIO.Editor.Services;
 using LORVIVIO.Editor.View;
 using LORVIVIO.ManagedRage;
 using LORVIVIO.Rpf.ViewModel.Resources;

@@ -7,7 +7,6 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Media.Imaging;
 using LORVIVIO.Editor;
-using LORVIVIO.Editor.Services;
 using LORVIVIO.Editor.View;
 using LORVIVIO.ManagedRage;
 using LORVIVIO.Rpf.ViewModel.Resources;
