@@ -83,7 +83,7 @@ namespace LORVIVIO.Rpf.Commands
                             renamedFile = Guid.NewGuid().ToString("B", CultureInfo.CurrentCulture);
                         } 
 
-                        string fileWithId = filename + renamedFile;
+                        string fileWithId = filename + renamedFile + Path.GetExtension(name);
                         fullFilepath = Path.Combine(tempDir, fileWithId);
                         fi = new FileInfo(fullFilepath);
                     } while (fi.Exists && fi.IsReadOnly);
