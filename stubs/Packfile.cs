@@ -40,7 +40,7 @@ namespace LORVIVIO.ManagedRage
 
         public etPlatform Platform
         {
-            get { return _stream != null ? etPlatform.PLATFORM_WIN32 : etPlatform.PLATFORM_UNKNOWN; }
+            get { return _entries.Count != 0 ? etPlatform.PLATFORM_WIN32 : etPlatform.PLATFORM_UNKNOWN; }
         }
 
         public ulong VirtualLeafSize
@@ -66,24 +66,23 @@ namespace LORVIVIO.ManagedRage
         /// </returns>
         public bool Load(string path)
         {
+            // The pack file owns the open file from here on, so Dispose closes it on every failure.
             Dispose();
-            FileStream stream = File.OpenRead(path);
-            byte[] header = Read(stream, 0, 16);
-            uint encryption = header == null ? 0 : BitConverter.ToUInt32(header, 12);
-            if (header == null || BitConverter.ToUInt32(header, 0) != Magic ||
-                (encryption != 0 && encryption != OpenEncryption))
+            _stream = File.OpenRead(path);
+            byte[] header = Read(_stream, 0, 16);
+            if (header == null || BitConverter.ToUInt32(header, 0) != Magic)
             {
-                stream.Dispose();
+                Dispose();
                 return false;
             }
 
+            uint encryption = BitConverter.ToUInt32(header, 12);
             int count = BitConverter.ToInt32(header, 4);
-            int namesLength = BitConverter.ToInt32(header, 8);
-            byte[] table = Read(stream, 16, count * 16);
-            byte[] names = Read(stream, 16 + (count * 16), namesLength);
-            if (count < 1 || table == null || names == null)
+            byte[] table = Read(_stream, 16, count * 16);
+            byte[] names = Read(_stream, 16 + (count * 16), BitConverter.ToInt32(header, 8));
+            if ((encryption != 0 && encryption != OpenEncryption) || count < 1 || table == null || names == null)
             {
-                stream.Dispose();
+                Dispose();
                 return false;
             }
 
@@ -118,7 +117,6 @@ namespace LORVIVIO.ManagedRage
                 }
             }
 
-            _stream = stream;
             _entries = entries;
             EncryptionKey = encryption;
             return true;
