@@ -570,7 +570,7 @@ namespace LORVIVIO.Rpf.ViewModel
             }
             catch (Exception)
             {
-                Entries = new List<PackEntryViewModel>();
+                UnloadPackFile();
                 return false;
             }
         }
@@ -620,7 +620,7 @@ namespace LORVIVIO.Rpf.ViewModel
             }
             catch (Exception)
             {
-                Entries = new List<PackEntryViewModel>();
+                UnloadPackFile();
                 return false;
             }
         }
