@@ -28,8 +28,7 @@ namespace LORVIVIO.Rpf.Commands
 
         public override void Execute(IEnumerable<PackEntryViewModel> commandParameter)
         {
-            int count = commandParameter.Count();
-            if (count != 1)
+            if (commandParameter.Count() != 1)
             {
                 return;
             }
@@ -70,20 +69,19 @@ namespace LORVIVIO.Rpf.Commands
                         filename = Path.GetFileNameWithoutExtension(filename);
                     }
 
-                    string renamedFile = null;
+                    string fileId = null;
                     do
                     {
-                        renamedFile = null;
                         if (i < 100)
                         {
-                            renamedFile = (i++).ToStringInvariant("D2");
+                            fileId = (i++).ToStringInvariant("D2");
                         }
                         else
                         {
-                            renamedFile = Guid.NewGuid().ToString("B", CultureInfo.CurrentCulture);
+                            fileId = Guid.NewGuid().ToString("B", CultureInfo.CurrentCulture);
                         } 
 
-                        string fileWithId = filename + renamedFile + Path.GetExtension(name);
+                        string fileWithId = filename + fileId + Path.GetExtension(name);
                         fullFilepath = Path.Combine(tempDir, fileWithId);
                         fi = new FileInfo(fullFilepath);
                     } while (fi.Exists && fi.IsReadOnly);
