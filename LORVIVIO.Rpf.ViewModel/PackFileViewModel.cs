@@ -599,9 +599,7 @@ namespace LORVIVIO.Rpf.ViewModel
 
             try
             {
-                Task action =
-                    Task.Factory.StartNew(() => ActionDelegate(_pack, path));
-                await Task.WhenAll(action);
+                await Task.Factory.StartNew(() => LoadAndSetLoaded(_pack, path));
 
                 List<PackEntryViewModel> entries = new List<PackEntryViewModel>();
 
@@ -669,7 +667,7 @@ namespace LORVIVIO.Rpf.ViewModel
         }
 
         /// <summary>
-        /// Action delegate for the async loading function.
+        /// Loads the packfile and sets whether it loaded; LoadPackFileAsync runs this on a task.
         /// </summary>
         /// <param name="packfile">
         /// The packfile to run the load against.
@@ -677,7 +675,7 @@ namespace LORVIVIO.Rpf.ViewModel
         /// <param name="path">
         /// The location of the packfile.
         /// </param>
-        private void ActionDelegate(Packfile packfile, string path)
+        private void LoadAndSetLoaded(Packfile packfile, string path)
         {
             _loaded = packfile.Load(path);
         }
