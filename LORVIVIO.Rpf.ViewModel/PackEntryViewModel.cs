@@ -96,7 +96,7 @@ namespace LORVIVIO.Rpf.ViewModel
         }
 
         /// <summary>
-        /// Gets the name of this entry in the packfile.
+        /// Gets the name of the category that this entry belongs to.
         /// </summary>
         public string CategoryName
         {
